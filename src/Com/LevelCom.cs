@@ -1,0 +1,324 @@
+using System.Collections;
+using Mirage;
+using Mirage.Sys;
+using Mirage.Unity.Entity;
+using Mirage.Unity.UI;
+using UnityEngine;
+using Nuts.ELNEVAN.Game;
+using ELNEVAN.MagicalBallSort.Utils;
+
+namespace ELNEVAN.MagicalBallSort.Com
+{
+    /// <summary>
+    /// Holds one RoadCom per tube in creation order. Up to 4 tubes sit in one row; more are split
+    /// into two rows with ceil(n/2) on top. Layout is in 960x1280 design space.
+    /// </summary>
+    public class LevelCom : IGameCom
+    {
+        public ArrayList roadArray = new ArrayList();
+        private GameEntity entity;
+        private int maxIntervalX = 30;
+        public LevelData levelData;
+        private int intervalY = 674;
+
+        public int RoadCount => roadArray.Count;
+
+        public GameEntity Entity => entity;
+
+
+        public void OnInit(GameEntity entity)
+        {
+            this.entity = entity;
+            this.entity.GetOrNewCom(typeof(LevelOperationCom));
+        }
+
+        public void Init(LevelData levelData)
+        {
+            roadArray.Clear();
+            this.levelData = levelData;
+            CreateScene();
+        }
+
+
+        private void CreateScene()
+        {
+            // car has one '|'-separated entry per tube. Tubes past the last entry are created
+            // empty.
+            string[] roadstr = levelData.car.Split('|');
+            // Level 5 gets one extra empty tube when track exceeds the entries by exactly one.
+            if (levelData.level == 5 && levelData.track - roadstr.Length == 1) levelData.track++;
+            for (int i = 0; i < levelData.track; i++)
+            {
+                if (roadstr.Length - 1 < i)
+                {
+                    CreateRoad("");
+                }
+                else
+                {
+                    CreateRoad(roadstr[i]);
+                }
+            }
+            RefreshRoadPos();
+            CalcGameArea();
+        }
+
+        private void CreateRoad(string cars)
+        {
+            // The "road:" prefix is how OnDestroy and GameMainCom.ClearLevelAllItem find tubes.
+            // IdIndex keeps the names unique.
+            string name = $"road:{ScriptConst.IdIndex++}";
+            GameEntity tubePool = new GameEntity(name);
+            RoadCom pool = (RoadCom) tubePool.GetOrNewCom(typeof(RoadCom));
+            pool.Init(cars);
+            roadArray.Add(pool);
+        }
+
+        public void RefreshRoadPos(float interval = -1)
+        {
+            // -1 keeps the current gap. Any other value replaces it, truncated to int.
+            if (interval != -1f) maxIntervalX = (int) interval;
+            Vector2 bgSize = new Vector2(960, 1280);
+            int roadInterval = CalcRoadInterval();
+            for (int i = 0; i < roadArray.Count; i++)
+            {
+                RoadCom pool = roadArray[i] as RoadCom;
+                // A non-RoadCom entry stops the loop, leaving later tubes where they were.
+                if (pool == null) return;
+                if (roadArray.Count <= 4)
+                {
+                    ARowRoad(bgSize, i, roadInterval, pool);
+                }
+                else
+                {
+                    TwoRowRoad(bgSize, i, roadInterval, pool);
+                }
+                pool.RefreshCarPos();
+            }
+        }
+
+        private void ARowRoad(Vector2 size, int index, float interval, RoadCom road)
+        {
+            float middleY = size.y / 2;
+            // Integer division happens before the float. 3 tubes give centre 1 and 4 give 1.5, so
+            // tubes sit symmetrically around x 480 before the 4-unit shift.
+            float middleCount = roadArray.Count / 2;
+            if (roadArray.Count % 2 == 0)
+            {
+                middleCount -= 0.5f;
+            }
+            road.col = 1;
+            var imgCom = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
+            imgCom.Pos = new Vector2(interval * (index - middleCount) + size.x / 2f, middleY);
+            // Every layout shifts tubes 4 to the left. RefreshRoad does the same, so both agree.
+            imgCom.Pos = imgCom.Pos - new Vector2(4f, 0);
+        }
+
+        private void TwoRowRoad(Vector2 size, int index, float interval, RoadCom road)
+        {
+            // The rows are 674 apart around y 640: the top row at 303, the bottom at 977.
+            float topY = size.y / 2 - intervalY / 2;
+            float bootomY = size.y / 2 + intervalY / 2;
+            UGUIImageCom imgCom = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
+            int topOrBoot;
+            if (roadArray.Count % 2 == 0)
+            {
+                topOrBoot = roadArray.Count / 2;
+            }
+            else
+            {
+                topOrBoot = roadArray.Count / 2 + 1;
+            }
+            
+            if (index < topOrBoot)
+            {
+                float middleCount = topOrBoot / 2;
+                if (topOrBoot % 2 == 0)
+                {
+                    middleCount -= 0.5f;
+                }
+                road.col = 1;
+                imgCom.Pos = new Vector2(interval * (index - middleCount) + size.x / 2f, topY);
+            }
+            else
+            {
+                int i = roadArray.Count - topOrBoot;
+                // The bottom row's centre counts from its first index. E.g. with 7 tubes, top
+                // indices 0-3 centre on 1.5 and bottom indices 4-6 centre on 5.
+                float middleCount = topOrBoot + (roadArray.Count - topOrBoot) / 2;
+                if (i % 2 == 0)
+                {
+                    middleCount -= 0.5f;
+                }
+                road.col = 2;
+                imgCom.Pos = new Vector2(interval * (index - middleCount) + size.x / 2f, bootomY);
+            }
+            imgCom.Pos -= new Vector2(4f, 0);
+        }
+
+        private Rect CalcBoundBoxSize()
+        {
+            BoundBoxCom bound = (BoundBoxCom) Entity.GetOrNewCom(typeof(BoundBoxCom));
+            // Reset so the previous layout's bounds don't carry over.
+            bound.Rect = Rect.zero;
+            for (int i = 0; i < roadArray.Count; i++)
+            {
+                var road = roadArray[i] as RoadCom;
+                var imgCom = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
+                var roadRect = imgCom.ImageCom.rectTransform.rect;
+                // Each tube counts as 182x546 centred on its position, whatever its image size.
+                Rect rect = new Rect(imgCom.Pos.x - 91f, imgCom.Pos.y - 273f, 182f, 546);
+                bound.Add(rect);
+            }
+            bound.ExpandRect(100);
+            return bound.Rect;
+        }
+
+        private void CalcGameArea()
+        {
+            Rect roadArea = CalcBoundBoxSize();
+            ScriptConst.Game.CalcGameArea(roadArea);
+            RefreshAllImg();
+        }
+
+        /// <summary>
+        /// Centre-to-centre spacing is the gap plus the 182 tube width. Above 4 tubes, with r =
+        /// ceil(n/2), the gap shrinks by the excess over 960 - 182r divided by r, floored at 0.
+        /// E.g. 6 tubes with gap 30: r is 3, 636 &gt; 414, the excess is 222, the gap becomes 30 -
+        /// 74 and is floored to 0, giving spacing 182.
+        /// </summary>
+        private int CalcRoadInterval()
+        {
+            int roadIntervalX = maxIntervalX + 182;
+            if (roadArray.Count > 4)
+            {
+                int rCount;
+                //4个以上进行比较
+                if (roadArray.Count % 2 == 0)
+                {
+                    rCount = roadArray.Count / 2;
+                }
+                else
+                {
+                    rCount = roadArray.Count / 2 + 1;
+                }
+                if (rCount * roadIntervalX > 960 - (182 * rCount))
+                {
+                    int dValue = rCount * roadIntervalX - (960 - (182 * rCount));
+                    int _i = maxIntervalX - (dValue / rCount);
+                    if (_i <= 0) _i = 0;
+                    roadIntervalX = _i + 182;
+                }
+            }
+
+            return roadIntervalX;
+        }
+        
+        public void AddRoad()
+        {
+            // Capped at 18 tubes. Adding one redoes both the positions and the game area.
+            if (roadArray.Count >= 18) return;
+            CreateRoad("");
+            RefreshRoadPos();
+            CalcGameArea();
+        }
+
+        /// <summary>
+        /// Reapplies every tube and piece image after the game area has changed.
+        /// </summary>
+        private void RefreshAllImg()
+        {
+            for (int i = 0; i < roadArray.Count; i++)
+            {
+                RoadCom pool = roadArray[i] as RoadCom;
+                var img = pool.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
+                img.Refresh();
+                pool.RefreshCarPos();
+                for (int j = 0; j < pool.carArray.Count; j++)
+                {
+                    var carimg = (pool.carArray[j] as CarCom).imgCom as UGUIImageCom;
+                    carimg.Refresh();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves tubes along x only; y stays as RefreshRoadPos set it. Below 182 the tubes would
+        /// overlap, so spacing is clamped: 182 for up to 4 tubes, otherwise 182 + 50/n, e.g. 188.25
+        /// for 8.
+        /// </summary>
+        public void RefreshRoad(float interval)
+        {
+            Log.Debug("-------------------->" + interval);
+            if (interval < 182f)
+            {
+                if (RoadCount <= 4)
+                {
+                    interval = 182f;
+                }
+                else
+                {
+                    interval = 182f + (50f / RoadCount);
+                }
+            }
+            Vector2 bgSize = new Vector2(960, 1280);
+            Vector2 moffset = new Vector2(0, 0);
+            for (int i = 0; i < roadArray.Count; i++)
+            {
+                RoadCom pool = roadArray[i] as RoadCom;
+                var img = pool.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
+                if (roadArray.Count <= 4)
+                {
+                    float middleCount = roadArray.Count / 2;
+                    if (roadArray.Count % 2 == 0)
+                    {
+                        middleCount -= 0.5f;
+                    }
+                    img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y) + moffset;
+                    // Two-row pieces are not moved here. On the CalcGameArea path, RefreshAllImg
+                    // repositions them straight after.
+                    pool.RefreshCarPos();
+                }
+                else
+                {
+                    int _i = 0;
+                    if (roadArray.Count % 2 == 0)
+                    {
+                        _i = roadArray.Count / 2;
+                    }
+                    else
+                    {
+                        _i = roadArray.Count / 2 + 1;
+                    }
+                    if (i < _i)
+                    {
+                        float middleCount = _i / 2;
+                        if (_i % 2 == 0)
+                        {
+                            middleCount -= 0.5f;
+                        }
+                        img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y) + moffset;
+                    }
+                    else
+                    {
+                        int i2 = roadArray.Count - _i;
+                        float middleCount = _i + (roadArray.Count - _i) / 2;
+                        if (i2 % 2 == 0)
+                        {
+                            middleCount -= 0.5f;
+                        }
+                        img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y) + moffset;
+                    }
+                }
+                img.Pos = img.Pos - new Vector2(4f, 0);
+            }
+        }
+
+        public void OnDestroy()
+        {
+            // Removal is by name prefix, so every "car:" and "road:" entity goes, not only this
+            // level's.
+            GameEntity.DestroyWithPrefix("car:");
+            GameEntity.DestroyWithPrefix("road:");
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using ELNEVAN.MagicalBallSort.Com;
+using Mirage.Unity.UI;
+using UnityEngine;
+
+namespace ELNEVAN.MagicalBallSort.Command
+{
+    class MoveCarCommand : ICommand
+    {
+        public RoadCom popRoad;
+        public RoadCom targetRoad;
+        public CarCom popCar;
+
+        public MoveCarCommand(RoadCom popRoad, RoadCom targetRoad, CarCom popCar)
+        {
+            this.popRoad = popRoad;
+            this.targetRoad = targetRoad;
+            this.popCar = popCar;
+        }
+
+        /// <summary>
+        /// This only animates the car at speed 1500. Road contents are not updated here.
+        /// </summary>
+        public void Excute()
+        {
+            var path = CreatePath(popRoad, targetRoad);
+            var pathCom = popCar.entity.GetOrNewCom<PathCom>();
+            pathCom.SetPath(path, 1500);
+            pathCom.Play();
+        }
+
+        public void Undo()
+        {
+            // The path is built before the car is re-added, so it targets popRoad's free slot.
+            var path = CreatePath(targetRoad, popRoad);
+            var pathCom = popCar.entity.GetOrNewCom<PathCom>();
+            pathCom.SetPath(path, 1500);
+            pathCom.Play();
+            targetRoad.RemoveCar();
+            popRoad.AddCar(popCar);
+        }
+
+        private Vector2[] CreatePath(RoadCom firstRoad, RoadCom secondRoad)
+        {
+            // A target with no free slot, reported as Vector2.zero, yields a null path.
+            if (secondRoad.GetEmptyPos() == Vector2.zero)
+            {
+                return null;
+            }
+            // The pop point is listed twice, then the free slot on the target road.
+            return new Vector2[]
+            {
+                secondRoad.roadImg.Pos + secondRoad.popPos, secondRoad.roadImg.Pos + secondRoad.popPos, secondRoad.GetEmptyPos()
+            };
+        }
+    }
+}
