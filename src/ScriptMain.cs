@@ -5,7 +5,6 @@ using Mirage.Unity.Utils;
 using Mirage.Unity.Core;
 using Mirage.Unity.I18n;
 using Mirage.Sys;
-using Mirage.Res;
 using Mirage.Data;
 using Nuts.ELNEVAN.Game;
 using System;

@@ -2,11 +2,9 @@ using ELNEVAN.MagicalBallSort.UI;
 using Mirage.Sys;
 using Mirage.Unity.Res;
 using Mirage.Unity.UI;
-using Mirage.Unity.UI.Action;
 using Mirage.Unity.Utils;
 using Nuts.ELNEVAN.Game;
 using Nuts.ELNEVAN.Loading;
-using Nuts.ELNEVAN.Login;
 using SimpleJSON;
 using UnityEngine.SceneManagement;
 

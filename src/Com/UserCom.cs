@@ -5,7 +5,6 @@ using Mirage.Unity.Core;
 using Mirage.Unity.Entity;
 using Mirage.Unity.Res;
 using Mirage.Unity.UI;
-using Mirage.Unity.UI.Action;
 using Mirage.Unity.Utils;
 using Mirage.Utils;
 using ELNEVAN.MagicalBallSort.UI;
@@ -153,6 +152,7 @@ namespace ELNEVAN.MagicalBallSort.Com {
             CheckFreeEnergyData();
             CheckEnergyData();
             CheckMaxLevelData();
+            CheckSourceData();
         }
 
         public void CheckFreeEnergyData()
@@ -188,6 +188,21 @@ namespace ELNEVAN.MagicalBallSort.Com {
                 {
                     level++;
                     ChangeLevel(level);
+                }
+            }
+        }
+
+        public void CheckSourceData()
+        {
+            if(!string.IsNullOrEmpty(GameServerUtils.ServerData.source))
+            {
+                // A differing server source replaces the local one and tells MainPage, which shows the money
+                // button for "AD".
+                if(GameServerUtils.ServerData.source != ScriptConst.UserSource)
+                {
+                    ScriptConst.UserSource = GameServerUtils.ServerData.source;
+                    if (Entity != null)
+                        Entity.SendMsg(new MsgData(MSG_UserSourceChange));
                 }
             }
         }

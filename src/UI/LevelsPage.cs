@@ -93,7 +93,7 @@ namespace ELNEVAN.MagicalBallSort.UI
             if(obj != null){
                 // The button name holds the level number set in RenderListItem, and it is parsed
                 // back here.
-                ScriptConst.Game.OpenLevel(int.Parse(obj.name), isReplay:false);
+                ScriptConst.Game.OpenLevel(int.Parse(obj.name), isReset:false);
                 ScriptConst.UIM.Close(this.view);
             }
         }

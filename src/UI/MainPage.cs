@@ -8,9 +8,6 @@ using Mirage;
 using Mirage.Msg;
 using Mirage.Sys;
 using Mirage.Unity.Core;
-using Mirage.Unity.Core.FairyGUIEx;
-using Mirage.Unity.Core.FairyGUIEx.LocaleNodes;
-using Mirage.Unity.Core.Res;
 using Nuts.PPA.Com.AppLovin;
 using UnityEngine;
 

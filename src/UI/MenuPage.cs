@@ -1,5 +1,4 @@
 using Mirage.Sys;
-using Mirage.Unity.Core.FairyGUIEx.LocaleNodes;
 using Nuts.PPA.Com.AppLovin;
 using FairyGUI;
 using ELNEVAN.MagicalBallSort.Com;

@@ -1,6 +1,5 @@
 using System;
 using FairyGUI;
-using Mirage.Unity.Core.FairyGUIEx.LocaleNodes;
 using Nuts.PPA.Com.AppLovin;
 using UnityEngine;
 
@@ -15,9 +14,9 @@ namespace ELNEVAN.MagicalBallSort.UI
         GComponent view;
 
         private string langKey;
-        private Action fun;
+        private System.Action fun;
 
-        public MsgPage(string key, Action fun)
+        public MsgPage(string key, System.Action fun)
         {
             langKey = key;
             this.fun = fun;

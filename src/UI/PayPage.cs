@@ -1,4 +1,3 @@
-using Mirage.Unity.Core.FairyGUIEx.LocaleNodes;
 using Mirage.Unity.Core;
 using Nuts.PPA.Com.AppLovin;
 using FairyGUI;

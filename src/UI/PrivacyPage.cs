@@ -1,6 +1,5 @@
 using FairyGUI;
 using Mirage.Sys;
-using Mirage.Unity.Core.FairyGUIEx.LocaleNodes;
 using Nuts.ELNEVAN.Game;
 using Nuts.PPA.Com.AppLovin;
 using UnityEngine;
