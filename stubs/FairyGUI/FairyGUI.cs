@@ -113,6 +113,7 @@ namespace FairyGUI
             foreach (var c in children.ToArray()) RemoveChild(c);
         }
 
+        public Transition[] Transitions => transitions.Values.ToArray();
         public Transition GetTransition(string transitionName) => transitions.TryGetValue(transitionName, out var t) ? t : null;
     }
 
