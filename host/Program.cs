@@ -1,12 +1,16 @@
 // The host start: what Unity and the framework's boot do for the game scripts (scene hooks, the scene content,
 // the clock), then commands from standard input, one a line. Tests boot and drive the game through this code.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using ELNEVAN.MagicalBallSort;
 using FairyGUI;
 using Mirage.Unity.Core;
@@ -53,8 +57,15 @@ namespace MagicalBallSort.Host
     {
         public const float FrameSeconds = 0.02f;
 
+        public const string AppName = "MagicalBallSort", Resource = "res";
+
         public static void Main(string[] args)
         {
+            if (args.Length == 2 && args[0] == "--build-bundles")
+            {
+                BuildBundles(args[1]);
+                return;
+            }
             Boot(HostOptions.Parse(args));
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit") Execute(line);
@@ -71,9 +82,14 @@ namespace MagicalBallSort.Host
             Directory.CreateDirectory(Application.persistentDataPath);
             MirageEngine.Platform = o.Platform;
             GameConst.ResURL = o.ResURL;
+            if (o.Platform != Platform.Editor)
+            {
+                Application.streamingAssetsPath = Path.Combine(Path.GetTempPath(), AppName + ".StreamingAssets");
+                BuildBundles(Application.streamingAssetsPath);
+            }
             GameConst.Ver = new VersionInfo
             {
-                Name = "MagicalBallSort", Resource = "res", GameID = "elnevan.magicalballsort",
+                Name = AppName, Resource = Resource, GameID = "elnevan.magicalballsort",
                 Version = "1.0.0", BuildVersion = "1", IsRelease = o.Release
             };
 
@@ -96,6 +112,33 @@ namespace MagicalBallSort.Host
             SceneManager.activeSceneChanged += ScriptMain.OnSceneChanged;
             SceneManager.LoadScene("InitScene");
             UnityEngine.Time.RunGuarded(SceneManager.ApplyPending);
+        }
+
+        /// <summary>
+        /// What a device build ships (Unity's build step): the UI, common and data bundles made from Assets/ as zip
+        /// archives, and the file list naming them with their md5, the same bytes every time.
+        /// </summary>
+        public static void BuildBundles(string dir)
+        {
+            Directory.CreateDirectory(dir);
+            var res = Path.Combine("Assets", "Data", Resource);
+            var ui = Path.Combine(res, "ui");
+            var list = new List<Dictionary<string, string>>();
+            foreach (var (file, folder) in new[] { ("_ui.res", ui), ("_common_data.res", Path.Combine("Assets", "Data", "common")), ("_data.res", res) })
+            {
+                var path = Path.Combine(dir, AppName.ToLower() + file);
+                File.Delete(path);
+                using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+                    foreach (var f in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Where(f => folder == ui || !f.StartsWith(ui)).OrderBy(f => f, StringComparer.Ordinal))
+                    {
+                        var entry = zip.CreateEntry(Path.GetRelativePath(folder, f).Replace('\\', '/'));
+                        entry.LastWriteTime = new DateTimeOffset(2020, 1, 1, 0, 0, 0, TimeSpan.Zero);
+                        using var s = entry.Open();
+                        s.Write(File.ReadAllBytes(f));
+                    }
+                list.Add(new Dictionary<string, string> { ["name"] = Path.GetFileName(path), ["md5"] = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(path))).ToLower() });
+            }
+            File.WriteAllText(Path.Combine(dir, AppName + "_res.json"), JsonSerializer.Serialize(list));
         }
 
         private static void ResetStatics()

@@ -339,8 +339,8 @@ namespace FairyGUI
             Add(XDocument.Load(Path.HasExtension(assetPath) ? assetPath : assetPath + ".xml"));
 
         public static UIPackage AddPackage(AssetBundle bundle) =>
-            Add(bundle.entries.Values.Select(b => Encoding.UTF8.GetString(b).TrimStart('\uFEFF', ' ', '\r', '\n'))
-                .Where(s => s.StartsWith("<package")).Select(XDocument.Parse).First());
+            Add(bundle.entries.Values.Select(b => Encoding.UTF8.GetString(b).TrimStart('\uFEFF'))
+                .Where(s => s.StartsWith("<")).Select(XDocument.Parse).First(d => d.Root.Name == "package"));
 
         private static UIPackage Add(XDocument doc)
         {

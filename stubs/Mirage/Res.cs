@@ -95,8 +95,13 @@ namespace Mirage.Unity.Utils
             File.WriteAllText(StorePath, JsonSerializer.Serialize(Store));
         }
 
-        /// <summary>A file in the data folder.</summary>
-        public static string CientDataPath(string fileName) => Path.Combine(Application.persistentDataPath ?? ".", fileName);
+        /// <summary>A file in the data folder; one not there yet but shipped with the app is read from the app's files.</summary>
+        public static string CientDataPath(string fileName)
+        {
+            var path = Path.Combine(Application.persistentDataPath ?? ".", fileName);
+            var shipped = Path.Combine(Application.streamingAssetsPath ?? ".", fileName);
+            return !File.Exists(path) && Application.streamingAssetsPath != null && File.Exists(shipped) ? shipped : path;
+        }
     }
 
     /// <summary>Fetches an http(s) or file URL (or a plain path); the answer comes on a later frame, null on failure.</summary>

@@ -26,7 +26,7 @@ namespace Nuts.ELNEVAN.Loading
     public class DownloadResTask
     {
         public ResInfo Info { get; }
-        private string FilePath => ClientUtils.CientDataPath(Info.name);
+        private string FilePath => Path.Combine(UnityEngine.Application.persistentDataPath, Info.name);
 
         public DownloadResTask(ResInfo info) { Info = info; }
 

@@ -189,6 +189,8 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get; set; }
         /// <summary>Where saved values and downloads live; the host sets it.</summary>
         public static string persistentDataPath { get; set; }
+        /// <summary>The read-only files the installed app ships with; the host sets it.</summary>
+        public static string streamingAssetsPath { get; set; }
     }
 
     /// <summary>
