@@ -19,7 +19,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-namespace MagicalBallSort.Host
+namespace MagicalBallSort.HostStart
 {
     public class HostOptions
     {
