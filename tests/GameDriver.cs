@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using ELNEVAN.MagicalBallSort;
 using ELNEVAN.MagicalBallSort.Com;
 using FairyGUI;
@@ -38,12 +40,18 @@ namespace MagicalBallSort.Tests
             Console.SetError(errors);
         }
 
-        /// <summary>A player who has passed level - 1: the saved level and the server record (editable fields) set before the start.</summary>
-        public GameDriver Returning(int level, string source = "", string power = "10", string freePower = "3", string money = "0", int energy = 10)
+        /// <summary>A player who has passed level - 1: the saved level and energy, more saved values as key/field/value, and the server record (editable fields).</summary>
+        public GameDriver Returning(int level, string source = "", string power = "10", string freePower = "3", string money = "0", int energy = 10, params string[] saved)
         {
             File.WriteAllText(Path.Combine(Data, "server.json"),
                 $"{{\"uuid\":\"u-1\",\"maxLevel\":\"{level - 1}\",\"power\":\"{power}\",\"freePower\":\"{freePower}\",\"money\":\"{money}\",\"levelMoney\":\"10\",\"source\":\"{source}\",\"account1\":\"\"}}");
-            File.WriteAllText(Path.Combine(Data, "prefs.json"), $"{{\"ELNEVAN_MagicalBallSort_UserData\":{{\"level\":\"{level}\",\"energy\":\"{energy}\"}}}}");
+            var prefs = new Dictionary<string, Dictionary<string, string>> { ["ELNEVAN_MagicalBallSort_UserData"] = new() { ["level"] = level.ToString(), ["energy"] = energy.ToString() } };
+            for (var i = 0; i + 2 < saved.Length; i += 3)
+            {
+                if (!prefs.ContainsKey(saved[i])) prefs[saved[i]] = new Dictionary<string, string>();
+                prefs[saved[i]][saved[i + 1]] = saved[i + 2];
+            }
+            File.WriteAllText(Path.Combine(Data, "prefs.json"), JsonSerializer.Serialize(prefs));
             return this;
         }
 
