@@ -69,6 +69,7 @@ namespace MagicalBallSort.Tests
         }
 
         public string Output => output.ToString();
+        public string Errors => errors.ToString();
         public string ServerLog => File.ReadAllText(Path.Combine(Data, "server_log.txt"));
         public string ServerRecord => File.ReadAllText(Path.Combine(Data, "server.json"));
         public GObject Ui(string path) => Host.Find(path);
