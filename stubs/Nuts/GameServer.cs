@@ -35,8 +35,9 @@ namespace Nuts.ELNEVAN.Game
                     break;
                 case "maxLevel":
                     var level = int.Parse(args["level"]);
-                    var earned = level > Int(r, "maxLevel") ? Int(r, "levelMoney") : 0;
-                    if (earned > 0 || level > Int(r, "maxLevel")) r["maxLevel"] = level.ToString();
+                    var isNew = level > Int(r, "maxLevel");
+                    var earned = isNew ? Int(r, "levelMoney") : 0;
+                    if (isNew) r["maxLevel"] = level.ToString();
                     r["money"] = (Int(r, "money") + earned).ToString();
                     answer["currentLevelMoney"] = earned.ToString();
                     break;
