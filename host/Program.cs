@@ -215,10 +215,11 @@ namespace MagicalBallSort.HostStart
         {
             var sb = new StringBuilder();
             var root = GRoot.inst;
+            var pages = Pages();
             for (var i = 0; i < root.numChildren; i++)
             {
                 var o = root.GetChildAt(i);
-                sb.AppendLine($"== {(Pages().Contains(o) ? "page" : "over")} {o.name} ==");
+                sb.AppendLine($"== {(pages.Contains(o) ? "page" : "over")} {o.name} ==");
                 if (o is GComponent c) Describe(sb, c, "  ");
             }
             var canvas = GameObject.Find("Canvas");

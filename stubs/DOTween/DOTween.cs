@@ -21,7 +21,6 @@ namespace DG.Tweening
         internal LoopType loopType;
         internal TweenCallback onComplete;
         internal bool killed;
-        internal bool IsDone => killed || (loops >= 0 && elapsed >= duration * loops);
 
         /// <summary>Moves the tween on by dt; true once it has ended (its OnComplete is then called).</summary>
         internal abstract bool Advance(float dt);
@@ -38,6 +37,7 @@ namespace DG.Tweening
         private readonly Action<float> apply;
         private bool started;
         internal Ease ease = Ease.OutQuad;
+        private bool IsDone => loops >= 0 && elapsed >= duration * loops;
 
         internal Tweener(float duration, System.Action setup, Action<float> apply)
         {
