@@ -158,8 +158,9 @@ namespace MagicalBallSort.HostStart
             {
                 case "tap": Tap(arg); break;
                 case "type":
-                    if (Find(arg) is GTextInput input) input.text = parts.Length > 2 ? parts[2] : "";
-                    else Console.WriteLine("no text input " + arg);
+                    if (Find(arg) is not GTextInput input) Console.WriteLine("no text input " + arg);
+                    else if (!input.editable) Console.WriteLine(arg + " is not editable");
+                    else input.text = parts.Length > 2 ? parts[2] : "";
                     break;
                 case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
                 case "pause": UnityEngine.Time.RunGuarded(() => MirageEngine.ON_ACTIVE?.Invoke(false)); break;

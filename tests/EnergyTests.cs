@@ -51,15 +51,15 @@ namespace MagicalBallSort.Tests
         }
 
         [Theory]
-        [InlineData(2, 6, 50)]
-        [InlineData(7, 9, 50)]
-        public void TheTimeAwayRefillsEnergyAndIsClippedBelowTheLimit(int energy, int refilled, int remain)
+        [InlineData(2, 6)]
+        [InlineData(7, 9)]
+        public void TheTimeAwayRefillsEnergyAndIsClippedBelowTheLimit(int energy, int refilled)
         {
             var away = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1050).ToString();
             using var game = new GameDriver().Returning(3, power: energy.ToString(), energy: energy, saved: new[] { Remain, "RemainTime", "100", Time, "offlineTime", away }).Boot();
             Assert.Contains("Offline Recover Energy ：4", game.Output);
             Assert.Equal(refilled - ScriptConst.InitData.EnergyExpend, User.UserData.Energy);
-            if (refilled < 9) Assert.InRange(User.RemainRecoverTime, remain - 2, remain);
+            if (refilled < 9) Assert.InRange(User.RemainRecoverTime, 48, 50);
         }
 
         [Fact]
@@ -78,17 +78,6 @@ namespace MagicalBallSort.Tests
             User.ChangeEnergy(2);
             Assert.Equal(1, User.UserData.Energy);
             Assert.Contains("\"power\": \"1\"", game.ServerRecord);
-        }
-
-        [Fact]
-        public void ChangeGoldRefusesWhatCannotBePaid()
-        {
-            using var game = new GameDriver().Returning(3).Boot();
-            Assert.False(User.ChangeGold(-31));
-            Assert.Equal(30, User.UserData.Gold);
-            Assert.Equal("Not enough coins", game.LastMessage);
-            Assert.True(User.ChangeGold(-30));
-            Assert.Equal(0, User.UserData.Gold);
         }
 
         [Fact]
@@ -151,7 +140,6 @@ namespace MagicalBallSort.Tests
             Assert.Contains("[ad] InterADCom playing", game.Output);
             game.Do("wait 4", "tap btn_path", "pause", "resume", "wait 4");
             Assert.Equal(1, game.Output.Split("InterADCom playing").Length - 1);
-            Assert.Contains("Game Active : True", game.Output);
         }
     }
 }

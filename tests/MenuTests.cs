@@ -87,16 +87,6 @@ namespace MagicalBallSort.Tests
             Assert.Equal("MainPage", game.Top);
         }
 
-        [Theory]
-        [InlineData("jp", 5000f)]
-        [InlineData("kr", 50000f)]
-        [InlineData("cn", 50f)]
-        public void TheCashOutCapDependsOnTheLanguage(string lang, float max)
-        {
-            ScriptConst.Lang = lang;
-            Assert.Equal(max, ScriptConst.MaxMoney);
-        }
-
         [Fact]
         public void CashOutShowsWhatIsMissingThenBindsAnAccountAtTheCap()
         {

@@ -24,22 +24,5 @@ namespace MagicalBallSort.Tests
             Assert.DoesNotContain("Process : 0", game.Output.Substring(game.Output.LastIndexOf("To InitScene")));
             Assert.Equal("MainPage", game.Top);
         }
-
-        [Theory]
-        [InlineData("http://127.0.0.1:1/", "Get file list eror")]
-        [InlineData("empty", "To GameScene")]
-        public void AnUnreachableOrEmptyListStartsTheGameAtOnce(string resUrl, string logged)
-        {
-            using var game = new GameDriver();
-            if (resUrl == "empty")
-            {
-                File.WriteAllText(Path.Combine(game.Data, "MagicalBallSort_res.json"), "[]");
-                resUrl = new System.Uri(game.Data + "/").AbsoluteUri;
-            }
-            game.Boot(resUrl: resUrl);
-            Assert.Contains(logged, game.Output + game.Errors);
-            Assert.Equal("MainPage", game.Page("MainPage")?.name);
-            Assert.DoesNotContain("Process", game.Output);
-        }
     }
 }

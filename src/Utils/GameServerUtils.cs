@@ -83,7 +83,7 @@ namespace ELNEVAN.MagicalBallSort.Utils
             var node = JSON.Parse(reply);
             foreach (var field in typeof(ServerInfo).GetFields())
             {
-                if (node?[field.Name] != null) field.SetValue(ServerData, node[field.Name].Value);
+                if (node[field.Name] != null) field.SetValue(ServerData, node[field.Name].Value);
             }
         }
     }

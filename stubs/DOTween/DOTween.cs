@@ -185,7 +185,6 @@ namespace DG.Tweening
             if (t == null) return;
             t.killed = true;
             DOTween.Remove(t);
-            if (complete) t.onComplete?.Invoke();
         }
     }
 

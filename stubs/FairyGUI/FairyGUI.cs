@@ -17,11 +17,10 @@ namespace FairyGUI
     public delegate void ListItemRenderer(int index, GObject item);
     public delegate void GTweenCallback();
 
-    public enum EaseType { Linear, QuadOut }
+    public enum EaseType { Linear }
 
     public class EventContext
     {
-        public GObject sender { get; internal set; }
         public object data { get; internal set; }
     }
 
@@ -127,9 +126,7 @@ namespace FairyGUI
 
         public void SetContentScaleFactor(int designResolutionX, int designResolutionY, UIContentScaler.ScreenMatchMode screenMatchMode)
         {
-            var scaleFactor = screenMatchMode == UIContentScaler.ScreenMatchMode.MatchHeight
-                ? Screen.height / (float)designResolutionY
-                : Screen.width / (float)designResolutionX;
+            var scaleFactor = Screen.width / (float)designResolutionX;
             SetSize(Screen.width / scaleFactor, Screen.height / scaleFactor);
         }
 
@@ -153,8 +150,8 @@ namespace FairyGUI
             for (o = target; o != null && o != this;)
             {
                 var up = o.parent;
-                o.onClick.Call(new EventContext { sender = o });
-                if (up is GList list) list.onClickItem.Call(new EventContext { sender = list, data = o });
+                o.onClick.Call(new EventContext());
+                if (up is GList list) list.onClickItem.Call(new EventContext { data = o });
                 o = up;
             }
             return true;
@@ -189,7 +186,6 @@ namespace FairyGUI
         internal string defaultItem;
         public ListItemRenderer itemRenderer;
         public EventListener onClickItem { get; } = new EventListener();
-        public int scrollIndex { get; private set; }
 
         /// <summary>Makes as many items of the list's item component and renders each through itemRenderer.</summary>
         public int numItems
@@ -209,7 +205,7 @@ namespace FairyGUI
 
         public void SetVirtual() { }
 
-        public void ScrollToView(int index, bool ani = false, bool setFirst = false) => scrollIndex = index;
+        public void ScrollToView(int index, bool ani = false, bool setFirst = false) { }
     }
 
     public class GTextField : GObject
@@ -302,8 +298,7 @@ namespace FairyGUI
 
     public class NTexture
     {
-        public Sprite sprite { get; }
-        public NTexture(Sprite sprite) { this.sprite = sprite; }
+        public NTexture(Sprite sprite) { }
     }
 
     public class NAudioClip
@@ -319,7 +314,7 @@ namespace FairyGUI
 
     public class UIContentScaler
     {
-        public enum ScreenMatchMode { MatchWidthOrHeight, MatchWidth, MatchHeight }
+        public enum ScreenMatchMode { MatchWidth }
     }
 
     /// <summary>

@@ -23,7 +23,6 @@ namespace Mirage.Unity.Entity
         private bool destroyed;
 
         public string Name { get; }
-        public bool IsDestroyed => destroyed;
 
         public GameEntity() { }
 

@@ -12,19 +12,15 @@ namespace Nuts.PPA.Com.AppLovin
 {
     public class MaxSDKCom : IGameCom
     {
-        public string SdkKey { get; private set; }
         public string InterUnitId { get; private set; }
         public string RewardUnitId { get; private set; }
-        public string BannerUnitId { get; private set; }
 
         public void OnInit(GameEntity entity) { }
 
         public void Init(string sdkKey, string interUnitId, string rewardUnitId, string bannerUnitId)
         {
-            SdkKey = sdkKey;
             InterUnitId = interUnitId;
             RewardUnitId = rewardUnitId;
-            BannerUnitId = bannerUnitId;
             Console.WriteLine("[ad] MAX initialised");
         }
 
@@ -48,7 +44,7 @@ namespace Nuts.PPA.Com.AppLovin
         {
             var kind = GetType().Name;
             var sdk = entity.GetCom<MaxSDKCom>();
-            if (sdk == null || string.IsNullOrEmpty(UnitId(sdk)))
+            if (string.IsNullOrEmpty(UnitId(sdk)))
             {
                 entity.SendMsg(new MsgData("LoadFail@" + kind).SetData("code", 204));
                 callback(false);

@@ -9,8 +9,7 @@ namespace SimpleJSON
         private readonly JsonElement element;
         internal JSONNode(JsonElement element) { this.element = element; }
 
-        public int Count => element.ValueKind == JsonValueKind.Array ? element.GetArrayLength()
-            : element.ValueKind == JsonValueKind.Object ? CountProperties() : 0;
+        public int Count => element.ValueKind == JsonValueKind.Array ? element.GetArrayLength() : 0;
 
         public JSONNode this[int index] => element.ValueKind == JsonValueKind.Array && index < Count ? new JSONNode(element[index]) : null;
 
@@ -25,15 +24,6 @@ namespace SimpleJSON
         };
 
         public static implicit operator string(JSONNode node) => node?.Value;
-
-        public override string ToString() => element.GetRawText();
-
-        private int CountProperties()
-        {
-            var n = 0;
-            foreach (var _ in element.EnumerateObject()) n++;
-            return n;
-        }
     }
 
     public static class JSON

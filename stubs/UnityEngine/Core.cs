@@ -134,8 +134,6 @@ namespace UnityEngine
     /// <summary>An asset bundle is a zip archive; its assets are its entries, named without folder or extension.</summary>
     public class AssetBundle : Object
     {
-        private static List<AssetBundle> loaded;
-        private static List<AssetBundle> Loaded => loaded ??= new List<AssetBundle>();
         internal Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>();
 
         public static AssetBundle LoadFromFile(string path)
@@ -149,13 +147,10 @@ namespace UnityEngine
                     using (var s = e.Open()) s.CopyTo(ms);
                     bundle.entries[Path.GetFileNameWithoutExtension(e.Name)] = ms.ToArray();
                 }
-            Loaded.Add(bundle);
             return bundle;
         }
 
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) => Loaded.Clear();
-
-        public string[] GetAllAssetNames() => entries.Keys.ToArray();
+        public static void UnloadAllAssetBundles(bool unloadAllObjects) { }
 
         internal byte[] LoadBytes(string asset) => entries.TryGetValue(asset, out var b) ? b : null;
     }
@@ -182,7 +177,7 @@ namespace UnityEngine
         public static int height { get; set; }
     }
 
-    public enum SystemLanguage { English, Japanese, Korean, Chinese, ChineseSimplified, ChineseTraditional, French, German, Spanish, Unknown }
+    public enum SystemLanguage { English, Japanese, Korean, Chinese }
 
     public static class Application
     {
@@ -203,10 +198,8 @@ namespace UnityEngine
         private static List<System.Action> handlers;
         private static List<System.Action> Handlers => handlers ??= new List<System.Action>();
 
-        public static float time => (float)now;
         public static double timeAsDouble => now;
         public static float deltaTime { get; private set; }
-        public static int frameCount { get; private set; }
 
         private static List<System.Action> nextFrame;
 
@@ -219,7 +212,6 @@ namespace UnityEngine
         {
             deltaTime = dt;
             now += dt;
-            frameCount++;
             var due = nextFrame?.ToArray() ?? Array.Empty<System.Action>();
             nextFrame?.Clear();
             foreach (var a in due) RunGuarded(a);

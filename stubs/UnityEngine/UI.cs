@@ -31,8 +31,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, Scene> activeSceneChanged;
 
-        public static Scene GetActiveScene() => active;
-
         /// <summary>As in Unity, the load takes effect at the end of the current frame.</summary>
         public static void LoadScene(string sceneName) => pending = sceneName;
 
