@@ -59,8 +59,7 @@ namespace ELNEVAN.MagicalBallSort.Utils
         {
             GameServer.Call("moneyInfo", new Dictionary<string, string>(), reply =>
             {
-                Fill(reply);
-                if (JSON.Parse(reply)["bound"] == "true") first(); else second();
+                if (Fill(reply)["bound"] == "true") first(); else second();
             });
         }
 
@@ -78,13 +77,17 @@ namespace ELNEVAN.MagicalBallSort.Utils
             });
         }
 
-        private static void Fill(string reply)
+        /// <summary>
+        /// Sets each ServerData field the reply holds, and returns the parsed reply.
+        /// </summary>
+        private static JSONNode Fill(string reply)
         {
             var node = JSON.Parse(reply);
             foreach (var field in typeof(ServerInfo).GetFields())
             {
                 if (node[field.Name] != null) field.SetValue(ServerData, node[field.Name].Value);
             }
+            return node;
         }
     }
 }

@@ -180,7 +180,7 @@ namespace DG.Tweening
     public static class TweenExtensions
     {
         /// <summary>Harmless on null, as the callers rely on before their first Sequence exists.</summary>
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tween t)
         {
             if (t == null) return;
             t.killed = true;

@@ -249,7 +249,7 @@ namespace FairyGUI
 
         public GTweener SetEase(EaseType value)
         {
-            tweener.ease = value == EaseType.Linear ? Ease.Linear : Ease.OutQuad;
+            tweener.ease = Ease.Linear;
             return this;
         }
     }
