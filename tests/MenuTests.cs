@@ -20,6 +20,8 @@ namespace MagicalBallSort.Tests
                 game.Do("tap list/sound");
                 Assert.Equal("ui://MagicalBallSortUI/icon_sound0", game.Ui("list/sound/btn").icon);
                 Assert.True(ScriptConst.AudioM.Mute && !GRoot.inst.soundEnabled);
+                game.Do("tap MenuPage", "wait 2", "tap btn_menu");
+                Assert.Equal("ui://MagicalBallSortUI/icon_sound0", game.Ui("list/sound/btn").icon);
                 game.Do("tap list/sound");
                 Assert.False(ScriptConst.AudioM.Mute || !GRoot.inst.soundEnabled);
                 game.Do("tap privacy");
@@ -115,6 +117,14 @@ namespace MagicalBallSort.Tests
                 game.Do("tap btn_money", "wait 0.1");
                 Assert.Equal("Your payout account is already bound", game.Ui("txt").asTextField.text);
             }
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using var game = new GameDriver().Returning(3, "AD", money: "20.5").Boot().Do("tap btn_money", "wait 0.1", "tap btn", "wait 0.1");
+                Assert.Equal("30 USD more to cash out", game.LastMessage);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

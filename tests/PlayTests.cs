@@ -125,6 +125,8 @@ namespace MagicalBallSort.Tests
                 Assert.Null(UnityEngine.GameObject.Find("guide:6"));
                 Assert.True(game.Road(1).IsCanClick && !game.Road(0).IsCanClick);
                 Assert.Equal("Tap a bottle with the same colour to drop it", game.Ui("txt_guide").asTextField.text);
+                game.Tap(1);
+                Assert.DoesNotContain("sprite=guide ", Host());
             }
             using (var game = new GameDriver().Returning(2, "AD").Boot())
             {

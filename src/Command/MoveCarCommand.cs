@@ -46,10 +46,10 @@ namespace ELNEVAN.MagicalBallSort.Command
             {
                 return null;
             }
-            // The pop point is listed twice, then the free slot on the target road.
+            // The first road's pop point, the target's pop point, then the free slot on the target road.
             return new Vector2[]
             {
-                secondRoad.roadImg.Pos + secondRoad.popPos, secondRoad.roadImg.Pos + secondRoad.popPos, secondRoad.GetEmptyPos()
+                firstRoad.roadImg.Pos + firstRoad.popPos, secondRoad.roadImg.Pos + secondRoad.popPos, secondRoad.GetEmptyPos()
             };
         }
     }

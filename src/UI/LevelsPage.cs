@@ -34,9 +34,8 @@ namespace ELNEVAN.MagicalBallSort.UI
             list.itemRenderer = RenderListItem;
             list.onClickItem.Add(this.onClickItem);
             this.list.numItems = ScriptConst.TotalLvs;
-            // Level is used as a zero-based item index, and item i shows level i+1. For example,
-            // Level 3 scrolls to the button labelled 4.
-            this.list.ScrollToView(index:ScriptConst.User.UserData.Level, ani:true);
+            // Item i shows level i+1, so Level 3 scrolls to the button labelled 3.
+            this.list.ScrollToView(index:ScriptConst.User.UserData.Level - 1, ani:true);
         }
 
 

@@ -162,6 +162,7 @@ namespace ELNEVAN.MagicalBallSort.UI
                 // level-start guide has passed.
                 if (ScriptConst.Game.levelCom != null && ScriptConst.Game.currentLevel == 2)
                 {
+                    if (guideCom != null) { guideCom.Dispose(); }
                     guideCom = ScriptConst.UIM.CreateObject("com_guide").asCom;
                     guideCom.rotation = -180;
                     guideCom.SetXY(moneyBtn.x, moneyBtn.y - 180);

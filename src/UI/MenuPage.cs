@@ -35,7 +35,7 @@ namespace ELNEVAN.MagicalBallSort.UI
             uuidTxt.editable = false;
             uuidTxt.text = GameServerUtils.ServerData.uuid;
 
-            soundSelected = true;
+            soundSelected = !ScriptConst.AudioM.Mute;
         }
 
         public void OnDestroy()
@@ -77,7 +77,7 @@ namespace ELNEVAN.MagicalBallSort.UI
             GTextField txt = item.GetChild("txt").asTextField;
             GImage arrow = item.GetChild("arrow").asImage;
 
-            btn.icon = "ui://MagicalBallSortUI/icon_" + menus[index];
+            btn.icon = "ui://MagicalBallSortUI/icon_" + menus[index] + (index == 1 && ScriptConst.AudioM.Mute ? "0" : "");
             txt.text = ScriptConst.I18nM.GetString(menus[index]);
             // Sound toggles in place, so it has no arrow.
             arrow.visible = index != 1;

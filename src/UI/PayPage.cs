@@ -5,6 +5,7 @@ using UnityEngine;
 using ELNEVAN.MagicalBallSort.Com;
 using ELNEVAN.MagicalBallSort.Utils;
 using Mirage.Sys;
+using System.Globalization;
 
 namespace ELNEVAN.MagicalBallSort.UI
 {
@@ -52,7 +53,7 @@ namespace ELNEVAN.MagicalBallSort.UI
             // Without a server money value, max stays 0.
             if (!string.IsNullOrEmpty(GameServerUtils.ServerData.money))
             {
-                max = float.Parse(GameServerUtils.ServerData.money);
+                max = float.Parse(GameServerUtils.ServerData.money, CultureInfo.InvariantCulture);
             }
 
             // Random start below max. With max 0 the range is 0 to -1, so the clamp sets 0.
@@ -101,11 +102,11 @@ namespace ELNEVAN.MagicalBallSort.UI
                 {
                     return;
                 }
-                if (float.Parse(GameServerUtils.ServerData.money) < ScriptConst.MaxMoney)
+                if (float.Parse(GameServerUtils.ServerData.money, CultureInfo.InvariantCulture) < ScriptConst.MaxMoney)
                 {
                     // The remaining amount is rounded up: a maximum of 100 and money of 37.5 show
                     // 63.
-                    PubUtils.ShowScrollMsg(ScriptConst.I18nM.GetString("pay_cash_tip3", new object[] { Mathf.CeilToInt(ScriptConst.MaxMoney - float.Parse(GameServerUtils.ServerData.money)) }));
+                    PubUtils.ShowScrollMsg(ScriptConst.I18nM.GetString("pay_cash_tip3", new object[] { Mathf.CeilToInt(ScriptConst.MaxMoney - float.Parse(GameServerUtils.ServerData.money, CultureInfo.InvariantCulture)) }));
                 }
                 else
                 {

@@ -12,6 +12,7 @@ namespace ELNEVAN.MagicalBallSort.Com.Guide
     class GuideCom : IGameCom
     {
         public const string MSG_OnGuideExecute = "MSG_OnGuideExecute@GuideCom";
+        private int guideStep;
 
         public void OnInit(GameEntity entity)
         {
@@ -25,6 +26,7 @@ namespace ELNEVAN.MagicalBallSort.Com.Guide
         {
             // The previous level's guide is cleared first. Only levels 1, 2 and 5 start a new one.
             GameEntity.DestroyWithPrefix("guide:");
+            guideStep = 0;
             var level = obj.GetInt("level");
             switch (level)
             {
@@ -42,8 +44,15 @@ namespace ELNEVAN.MagicalBallSort.Com.Guide
 
         private void OnClickRoad(MsgData obj)
         {
-            // Any road click moves the level-1 guide on to the second road.
-            CreateGuideImg(1);
+            // The first road click moves the level-1 guide on to the second road; the next one ends it.
+            if (guideStep++ == 0)
+            {
+                CreateGuideImg(1);
+            }
+            else
+            {
+                GameEntity.DestroyWithPrefix("guide:");
+            }
         }
 
         // 显示引导图层，并且让相应的Road可点击
