@@ -22,7 +22,7 @@ namespace ELNEVAN.MagicalBallSort.Action
                     "Assets/Data/common"
                 }));
 
-                UIPackage.AddPackage("Assets/Data/" + GameConst.Ver.Resource + "/ui/MagicalBallSortUI");
+                UIPackage.AddPackage("Assets/Data/" + GameConst.Ver.Resource + "/ui/" + ScriptConst.UIPackageName);
             }
             else
             {

@@ -45,7 +45,7 @@ namespace ELNEVAN.MagicalBallSort.Com
             // Pieces take no raycasts, so taps reach whatever lies beneath them.
             imgCom.ImageCom.raycastTarget = false;
             imgCom.Pos = pos;
-            imgCom.Size = new Vector2(128, 128);
+            imgCom.Size = new Vector2(ScriptConst.CellWidth, ScriptConst.CellHeight);
         }
 
         private void OnMoveStart(MsgData obj)

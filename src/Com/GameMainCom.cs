@@ -79,10 +79,10 @@ namespace ELNEVAN.MagicalBallSort.Com
             var sw = canvasSize.x;
             var sh = canvasSize.y;
             Log.Debug($"Screen : {sw}, {sh}");
-            var w = sw - 0f - 0f;
-            // 230 at the top and 290 at the bottom are kept out of the game area.
-            var h = sh - 230f - 290f;
-            Rect outRect = new Rect(-w / 2f - (sw / 2f - w / 2f - 0f), -h / 2f - (sh / 2f - h / 2f - 290f), w, h);
+            var w = sw - ScriptConst.LeftBorder - ScriptConst.RightBorder;
+            // The top and bottom borders are kept out of the game area.
+            var h = sh - ScriptConst.TopBorder - ScriptConst.BottomBorder;
+            Rect outRect = new Rect(-w / 2f - (sw / 2f - w / 2f - ScriptConst.LeftBorder), -h / 2f - (sh / 2f - h / 2f - ScriptConst.BottomBorder), w, h);
 
             // The 960x1280 design area is scaled by the smaller of the two fits to the tube
             // bounds. E.g. w 1080, h 1400 and bounds 500x700 give scaleX 2.16 and scaleY 2.0, so
@@ -206,9 +206,9 @@ namespace ELNEVAN.MagicalBallSort.Com
         {
             // Prefix matching removes every entity whose name starts this way, not only this
             // level's.
-            GameEntity.DestroyWithPrefix("car:");
-            GameEntity.DestroyWithPrefix("road:");
-            GameEntity.DestroyWithPrefix("guide:");
+            GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_CAR);
+            GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_ROAD);
+            GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_GUIDE);
             GameEntity.DestroyWithPrefix("BG");
             entity.Destroy();
         }

@@ -66,7 +66,7 @@ namespace ELNEVAN.MagicalBallSort.Com
         {
             // The "road:" prefix is how OnDestroy and GameMainCom.ClearLevelAllItem find tubes.
             // IdIndex keeps the names unique.
-            string name = $"road:{ScriptConst.IdIndex++}";
+            string name = ScriptConst.PREFIX_ROAD + ScriptConst.IdIndex++;
             GameEntity tubePool = new GameEntity(name);
             RoadCom pool = (RoadCom) tubePool.GetOrNewCom(typeof(RoadCom));
             pool.Init(cars);
@@ -165,8 +165,8 @@ namespace ELNEVAN.MagicalBallSort.Com
                 var road = roadArray[i] as RoadCom;
                 var imgCom = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
                 var roadRect = imgCom.ImageCom.rectTransform.rect;
-                // Each tube counts as 182x546 centred on its position, whatever its image size.
-                Rect rect = new Rect(imgCom.Pos.x - 91f, imgCom.Pos.y - 273f, 182f, 546);
+                // Each tube counts as RoadWidth x RoadHeight centred on its position, whatever its image size.
+                Rect rect = new Rect(imgCom.Pos.x - ScriptConst.RoadWidth / 2f, imgCom.Pos.y - ScriptConst.RoadHeight / 2f, ScriptConst.RoadWidth, ScriptConst.RoadHeight);
                 bound.Add(rect);
             }
             bound.ExpandRect(100);
@@ -188,7 +188,7 @@ namespace ELNEVAN.MagicalBallSort.Com
         /// </summary>
         private int CalcRoadInterval()
         {
-            int roadIntervalX = maxIntervalX + 182;
+            int roadIntervalX = maxIntervalX + ScriptConst.RoadWidth;
             if (roadArray.Count > 4)
             {
                 int rCount;
@@ -201,12 +201,12 @@ namespace ELNEVAN.MagicalBallSort.Com
                 {
                     rCount = roadArray.Count / 2 + 1;
                 }
-                if (rCount * roadIntervalX > 960 - (182 * rCount))
+                if (rCount * roadIntervalX > 960 - (ScriptConst.RoadWidth * rCount))
                 {
-                    int dValue = rCount * roadIntervalX - (960 - (182 * rCount));
+                    int dValue = rCount * roadIntervalX - (960 - (ScriptConst.RoadWidth * rCount));
                     int _i = maxIntervalX - (dValue / rCount);
                     if (_i <= 0) _i = 0;
-                    roadIntervalX = _i + 182;
+                    roadIntervalX = _i + ScriptConst.RoadWidth;
                 }
             }
 
@@ -249,15 +249,15 @@ namespace ELNEVAN.MagicalBallSort.Com
         public void RefreshRoad(float interval)
         {
             Log.Debug("-------------------->" + interval);
-            if (interval < 182f)
+            if (interval < ScriptConst.RoadWidth)
             {
                 if (RoadCount <= 4)
                 {
-                    interval = 182f;
+                    interval = ScriptConst.RoadWidth;
                 }
                 else
                 {
-                    interval = 182f + (50f / RoadCount);
+                    interval = ScriptConst.RoadWidth + (50f / RoadCount);
                 }
             }
             Vector2 bgSize = new Vector2(960, 1280);
@@ -317,8 +317,8 @@ namespace ELNEVAN.MagicalBallSort.Com
         {
             // Removal is by name prefix, so every "car:" and "road:" entity goes, not only this
             // level's.
-            GameEntity.DestroyWithPrefix("car:");
-            GameEntity.DestroyWithPrefix("road:");
+            GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_CAR);
+            GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_ROAD);
         }
     }
 }

@@ -249,7 +249,7 @@ namespace ELNEVAN.MagicalBallSort.Com
 
             // Squash on landing: height goes 128, 88, 128, holds for 0.064 s, then 88, 128. The
             // whole sequence lasts 0.416 s.
-            int y = 128;
+            int y = ScriptConst.CellHeight;
             // Ends any squash still running, so two drops never tween the height at once.
             quence.Kill();
             quence = DOTween.Sequence();

@@ -96,7 +96,7 @@ namespace ELNEVAN.MagicalBallSort.Com
               
 
 
-                int y = 128;
+                int y = ScriptConst.CellHeight;
                 quence.Kill();
                 quence = DOTween.Sequence();
                 quence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.16f));

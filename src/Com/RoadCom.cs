@@ -224,7 +224,7 @@ namespace ELNEVAN.MagicalBallSort.Com
       
             for (int i = 0; i < carsList.Length; i++)
             {
-                CarCom car = (CarCom)new GameEntity("car:" + ScriptConst.IdIndex++).GetOrNewCom(typeof(CarCom));
+                CarCom car = (CarCom)new GameEntity(ScriptConst.PREFIX_CAR + ScriptConst.IdIndex++).GetOrNewCom(typeof(CarCom));
                 car.Init("ball_"+ carsList[i], GetEmptyPos());
                 car.color = carsList[i];
                 AddCar(car);

@@ -18,13 +18,13 @@ namespace ELNEVAN.MagicalBallSort.Command
         }
 
         /// <summary>
-        /// This only animates the car at speed 1500. Road contents are not updated here.
+        /// This only animates the car at ScriptConst.CarSpeed. Road contents are not updated here.
         /// </summary>
         public void Excute()
         {
             var path = CreatePath(popRoad, targetRoad);
             var pathCom = popCar.entity.GetOrNewCom<PathCom>();
-            pathCom.SetPath(path, 1500);
+            pathCom.SetPath(path, ScriptConst.CarSpeed);
             pathCom.Play();
         }
 
@@ -33,7 +33,7 @@ namespace ELNEVAN.MagicalBallSort.Command
             // The path is built before the car is re-added, so it targets popRoad's free slot.
             var path = CreatePath(targetRoad, popRoad);
             var pathCom = popCar.entity.GetOrNewCom<PathCom>();
-            pathCom.SetPath(path, 1500);
+            pathCom.SetPath(path, ScriptConst.CarSpeed);
             pathCom.Play();
             targetRoad.RemoveCar();
             popRoad.AddCar(popCar);

@@ -1,6 +1,7 @@
 using System;
 using Nuts.ELNEVAN.Game;
 using ELNEVAN.MagicalBallSort.Com;
+using ELNEVAN.MagicalBallSort.Com.Guide;
 using ELNEVAN.MagicalBallSort.Utils;
 using DG.Tweening;
 using FairyGUI;
@@ -91,10 +92,10 @@ namespace ELNEVAN.MagicalBallSort.UI
             // visibility stays as the layout sets it.
             resetGame(null);
 
-            ScriptConst.User.Entity.AddListener("PropChange@UserCom", changeProps);
-            ScriptConst.Game.Entity.AddListener("OnLevelStart@GameMainCom", resetGame);
-            ScriptConst.Game.Entity.AddListener("MSG_OnGuideExecute@GuideCom", changeGuideText);
-            ScriptConst.User.Entity.AddListener("SourceChange@UserCom", changeUserSource);
+            ScriptConst.User.Entity.AddListener(UserCom.MSG_UserPropChange, changeProps);
+            ScriptConst.Game.Entity.AddListener(GameMainCom.MSG_OnLevelStart, resetGame);
+            ScriptConst.Game.Entity.AddListener(GuideCom.MSG_OnGuideExecute, changeGuideText);
+            ScriptConst.User.Entity.AddListener(UserCom.MSG_UserSourceChange, changeUserSource);
             ScriptConst.User.Entity.AddListener(MSG_MoneyFlyEffect, flyEffect);
 
             ObjectBus.Add(this);
@@ -124,10 +125,10 @@ namespace ELNEVAN.MagicalBallSort.UI
         public void OnDestroy()
         {
             ObjectBus.Remove(this);
-            ScriptConst.User.Entity.RemoveListener("PropChange@UserCom", changeProps);
-            ScriptConst.Game.Entity.RemoveListener("OnLevelStart@GameMainCom", resetGame);
-            ScriptConst.Game.Entity.RemoveListener("MSG_OnGuideExecute@GuideCom", changeGuideText);
-            ScriptConst.User.Entity.RemoveListener("SourceChange@UserCom", changeUserSource);
+            ScriptConst.User.Entity.RemoveListener(UserCom.MSG_UserPropChange, changeProps);
+            ScriptConst.Game.Entity.RemoveListener(GameMainCom.MSG_OnLevelStart, resetGame);
+            ScriptConst.Game.Entity.RemoveListener(GuideCom.MSG_OnGuideExecute, changeGuideText);
+            ScriptConst.User.Entity.RemoveListener(UserCom.MSG_UserSourceChange, changeUserSource);
             ScriptConst.User.Entity.RemoveListener(MSG_MoneyFlyEffect, flyEffect);
         }
 
@@ -151,11 +152,11 @@ namespace ELNEVAN.MagicalBallSort.UI
                 // Only jp and kr have their own artwork; every other language falls back to en.
                 if (ScriptConst.Lang.Equals("jp") || ScriptConst.Lang.Equals("kr"))
                 {
-                    moneyBtn.icon = "ui://MagicalBallSortUI/com_" + ScriptConst.Lang;
+                    moneyBtn.icon = "ui://" + ScriptConst.UIPackageName + "/com_" + ScriptConst.Lang;
                 }
                 else
                 {
-                    moneyBtn.icon = "ui://MagicalBallSortUI/com_en";
+                    moneyBtn.icon = "ui://" + ScriptConst.UIPackageName + "/com_en";
                 }
 
                 // Handles a source change that arrives while level 2 is already loaded, after the

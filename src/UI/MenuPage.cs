@@ -77,7 +77,7 @@ namespace ELNEVAN.MagicalBallSort.UI
             GTextField txt = item.GetChild("txt").asTextField;
             GImage arrow = item.GetChild("arrow").asImage;
 
-            btn.icon = "ui://MagicalBallSortUI/icon_" + menus[index] + (index == 1 && ScriptConst.AudioM.Mute ? "0" : "");
+            btn.icon = "ui://" + ScriptConst.UIPackageName + "/icon_" + menus[index] + (index == 1 && ScriptConst.AudioM.Mute ? "0" : "");
             txt.text = ScriptConst.I18nM.GetString(menus[index]);
             // Sound toggles in place, so it has no arrow.
             arrow.visible = index != 1;
@@ -102,13 +102,13 @@ namespace ELNEVAN.MagicalBallSort.UI
                     GButton btn = item.GetChild("btn").asButton;
                     if (soundSelected == true)
                     {
-                        btn.icon = "ui://MagicalBallSortUI/icon_" + menus[1];
+                        btn.icon = "ui://" + ScriptConst.UIPackageName + "/icon_" + menus[1];
                         GRoot.inst.EnableSound();
                         ScriptConst.AudioM.Mute = false;
                     }
                     else
                     {
-                        btn.icon = "ui://MagicalBallSortUI/icon_" + menus[1] + "0";
+                        btn.icon = "ui://" + ScriptConst.UIPackageName + "/icon_" + menus[1] + "0";
                         GRoot.inst.DisableSound();
                         ScriptConst.AudioM.Mute = true;
                     }

@@ -34,11 +34,11 @@ namespace ELNEVAN.MagicalBallSort.UI
 
             if (ScriptConst.Lang.Equals("kr") || ScriptConst.Lang.Equals("jp"))
             {
-                pic.url = "ui://MagicalBallSortUI/money_" + ScriptConst.Lang;
+                pic.url = "ui://" + ScriptConst.UIPackageName + "/money_" + ScriptConst.Lang;
             }
             else
             {
-                pic.url = "ui://MagicalBallSortUI/money_en";
+                pic.url = "ui://" + ScriptConst.UIPackageName + "/money_en";
             }
             text.text = ScriptConst.I18nM.GetString("cash_unit");
 

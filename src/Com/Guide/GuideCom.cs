@@ -18,14 +18,14 @@ namespace ELNEVAN.MagicalBallSort.Com.Guide
         {
             // Listeners go on the shared game entity, not the entity passed in, and OnDestroy
             // removes them from that same entity.
-            ScriptConst.Game.Entity.AddListener("OnLevelStart@GameMainCom", OnLevelStart, true);
-            ScriptConst.Game.Entity.AddListener("MSG_OnClickRoad@RoadCom", OnClickRoad, true);
+            ScriptConst.Game.Entity.AddListener(GameMainCom.MSG_OnLevelStart, OnLevelStart, true);
+            ScriptConst.Game.Entity.AddListener(RoadCom.MSG_OnClickRoad, OnClickRoad, true);
         }
 
         private void OnLevelStart(MsgData obj)
         {
             // The previous level's guide is cleared first. Only levels 1, 2 and 5 start a new one.
-            GameEntity.DestroyWithPrefix("guide:");
+            GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_GUIDE);
             guideStep = 0;
             var level = obj.GetInt("level");
             switch (level)
@@ -51,7 +51,7 @@ namespace ELNEVAN.MagicalBallSort.Com.Guide
             }
             else
             {
-                GameEntity.DestroyWithPrefix("guide:");
+                GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_GUIDE);
             }
         }
 
@@ -61,10 +61,10 @@ namespace ELNEVAN.MagicalBallSort.Com.Guide
             // Guide names are 1-based: index 0 sends "guide_1_1". The message goes out even when
             // no level is loaded.
             ScriptConst.Game.Entity.SendMsg(new MsgData(MSG_OnGuideExecute).SetData("guide", "guide_1_" + (index + 1)).SetData("level", 1));
-            GameEntity.DestroyWithPrefix("guide:");
+            GameEntity.DestroyWithPrefix(ScriptConst.PREFIX_GUIDE);
             if (ScriptConst.Game.levelCom == null) return;
             var road = (RoadCom)ScriptConst.Game.levelCom.roadArray[index];
-            var img = new GameEntity("guide:" + (ScriptConst.IdIndex++)).GetOrNewCom<UGUIImageCom>();
+            var img = new GameEntity(ScriptConst.PREFIX_GUIDE + (ScriptConst.IdIndex++)).GetOrNewCom<UGUIImageCom>();
             var spr = (Sprite)GameConst.Res.Load("guide", typeof(Sprite));
             img.Init(spr, ScriptConst.Game.canvas, ScriptConst.Game.gameArea);
             img.Pos = road.roadImg.Pos + new Vector2(30, 283);
@@ -91,8 +91,8 @@ namespace ELNEVAN.MagicalBallSort.Com.Guide
             // The game entity may already be gone when this component is destroyed.
             if (ScriptConst.Game.Entity != null)
             {
-                ScriptConst.Game.Entity.RemoveListener("OnLevelStart@GameMainCom", OnLevelStart);
-                ScriptConst.Game.Entity.RemoveListener("MSG_OnClickRoad@RoadCom", OnClickRoad);
+                ScriptConst.Game.Entity.RemoveListener(GameMainCom.MSG_OnLevelStart, OnLevelStart);
+                ScriptConst.Game.Entity.RemoveListener(RoadCom.MSG_OnClickRoad, OnClickRoad);
             }
         }
     }
