@@ -64,9 +64,8 @@ namespace ELNEVAN.MagicalBallSort
             }
 
             //按屏高计算UI像素
-            var factor = 1.0f;
-            // With MatchWidth and a factor of 1, a 1080x2400 screen gives a UIHeight of 2400.
-            ScriptConst.UIHeight = GRoot.inst.height * factor;
+            // With MatchWidth, a 1080x2400 screen gives a UIHeight of 2400.
+            ScriptConst.UIHeight = GRoot.inst.height;
 
             Log.Debug(string.Format("Screen.size: ({0},{1}),  UIHeight: {2}", GRoot.inst.width, GRoot.inst.height, ScriptConst.UIHeight));
 
@@ -186,7 +185,7 @@ namespace ELNEVAN.MagicalBallSort
 
             // This assigns the handler rather than adding one, so each game scene start replaces
             // the previous handler.
-            MirageEngine.ON_ACTIVE = new System.Action<bool>(OnGameActive);
+            MirageEngine.ON_ACTIVE = OnGameActive;
         }
 
 

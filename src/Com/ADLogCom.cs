@@ -92,7 +92,7 @@ namespace ELNEVAN.MagicalBallSort.Com
 
         private void LoadFail_InterAD(MsgData obj)
         {
-            int code = obj.GetInt("code"); ;
+            int code = obj.GetInt("code");
             GameServerUtils.SendLog("ad.inter.load_error", "code=" + code);
         }
 

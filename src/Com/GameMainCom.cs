@@ -62,7 +62,7 @@ namespace ELNEVAN.MagicalBallSort.Com
             else
             {
                 bg.Size = new Vector2(canvasSize.x, canvasSize.x * 2f);
-                bg.Y = (canvasSize.x);
+                bg.Y = canvasSize.x;
             }
         }
 
@@ -82,7 +82,6 @@ namespace ELNEVAN.MagicalBallSort.Com
             var w = sw - ScriptConst.LeftBorder - ScriptConst.RightBorder;
             // The top and bottom borders are kept out of the game area.
             var h = sh - ScriptConst.TopBorder - ScriptConst.BottomBorder;
-            Rect outRect = new Rect(-w / 2f - (sw / 2f - w / 2f - ScriptConst.LeftBorder), -h / 2f - (sh / 2f - h / 2f - ScriptConst.BottomBorder), w, h);
 
             // The 960x1280 design area is scaled by the smaller of the two fits to the tube
             // bounds. E.g. w 1080, h 1400 and bounds 500x700 give scaleX 2.16 and scaleY 2.0, so

@@ -164,7 +164,6 @@ namespace ELNEVAN.MagicalBallSort.Com
             {
                 var road = roadArray[i] as RoadCom;
                 var imgCom = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
-                var roadRect = imgCom.ImageCom.rectTransform.rect;
                 // Each tube counts as RoadWidth x RoadHeight centred on its position, whatever its image size.
                 Rect rect = new Rect(imgCom.Pos.x - ScriptConst.RoadWidth / 2f, imgCom.Pos.y - ScriptConst.RoadHeight / 2f, ScriptConst.RoadWidth, ScriptConst.RoadHeight);
                 bound.Add(rect);
@@ -235,7 +234,7 @@ namespace ELNEVAN.MagicalBallSort.Com
                 pool.RefreshCarPos();
                 for (int j = 0; j < pool.carArray.Count; j++)
                 {
-                    var carimg = (pool.carArray[j] as CarCom).imgCom as UGUIImageCom;
+                    var carimg = (pool.carArray[j] as CarCom).imgCom;
                     carimg.Refresh();
                 }
             }
@@ -261,7 +260,6 @@ namespace ELNEVAN.MagicalBallSort.Com
                 }
             }
             Vector2 bgSize = new Vector2(960, 1280);
-            Vector2 moffset = new Vector2(0, 0);
             for (int i = 0; i < roadArray.Count; i++)
             {
                 RoadCom pool = roadArray[i] as RoadCom;
@@ -273,7 +271,7 @@ namespace ELNEVAN.MagicalBallSort.Com
                     {
                         middleCount -= 0.5f;
                     }
-                    img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y) + moffset;
+                    img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y);
                     // Two-row pieces are not moved here. On the CalcGameArea path, RefreshAllImg
                     // repositions them straight after.
                     pool.RefreshCarPos();
@@ -296,7 +294,7 @@ namespace ELNEVAN.MagicalBallSort.Com
                         {
                             middleCount -= 0.5f;
                         }
-                        img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y) + moffset;
+                        img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y);
                     }
                     else
                     {
@@ -306,7 +304,7 @@ namespace ELNEVAN.MagicalBallSort.Com
                         {
                             middleCount -= 0.5f;
                         }
-                        img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y) + moffset;
+                        img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y);
                     }
                 }
                 img.Pos = img.Pos - new Vector2(4f, 0);

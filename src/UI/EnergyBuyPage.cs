@@ -34,7 +34,7 @@ namespace ELNEVAN.MagicalBallSort.UI
             bgN.title = ScriptConst.I18nM.GetString("free_energy");
             // The frame's own close button is hidden, so onClickClose can only close the dialog
             // through another element named "close".
-            var close = (bgN as GComponent).GetChild("close");
+            var close = bgN.GetChild("close");
             close.visible = false;
 
             var txtEnergy = root.GetChild("txt_energy").asTextField;

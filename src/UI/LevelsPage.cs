@@ -22,7 +22,7 @@ namespace ELNEVAN.MagicalBallSort.UI
 
             var bg = root.GetChild("bg").asLabel;
             bg.title = ScriptConst.I18nM.GetString("choose_lv");
-            var close = (bg as GComponent).GetChild("close");
+            var close = bg.GetChild("close");
 
             //关闭事件
             close.onClick.Add(onClickClose);
@@ -61,7 +61,7 @@ namespace ELNEVAN.MagicalBallSort.UI
             btn.name = name;
             btn.title = name;
 
-            var lock_gameobject = ((GComponent)btn).GetChild("n3");
+            var lock_gameobject = btn.GetChild("n3");
 
             //已通过的关卡
             if (id < ScriptConst.User.UserData.Level)

@@ -44,7 +44,7 @@ namespace ELNEVAN.MagicalBallSort.UI
 
             root.GetChild("txt_tip1").asTextField.text = ScriptConst.I18nM.GetString("pay_cash_tip1");
             // The maximum amount is shown truncated to an int.
-            root.GetChild("txt_tip2").asTextField.text = ScriptConst.I18nM.GetString("pay_cash_tip2", new object[] { (int)ScriptConst.MaxMoney });
+            root.GetChild("txt_tip2").asTextField.text = ScriptConst.I18nM.GetString("pay_cash_tip2", (int)ScriptConst.MaxMoney);
 
             GButton btn = root.GetChild("btn").asButton;
             btn.onClick.Add(onClick);
@@ -106,7 +106,7 @@ namespace ELNEVAN.MagicalBallSort.UI
                 {
                     // The remaining amount is rounded up: a maximum of 100 and money of 37.5 show
                     // 63.
-                    PubUtils.ShowScrollMsg(ScriptConst.I18nM.GetString("pay_cash_tip3", new object[] { Mathf.CeilToInt(ScriptConst.MaxMoney - float.Parse(GameServerUtils.ServerData.money, CultureInfo.InvariantCulture)) }));
+                    PubUtils.ShowScrollMsg(ScriptConst.I18nM.GetString("pay_cash_tip3", Mathf.CeilToInt(ScriptConst.MaxMoney - float.Parse(GameServerUtils.ServerData.money, CultureInfo.InvariantCulture))));
                 }
                 else
                 {
