@@ -153,7 +153,7 @@ namespace ELNEVAN.MagicalBallSort
                 // callback. Until it fires, the loading page stays up.
                 Log.Debug("GameServer Init OK！！！");
                 ScriptConst.User.CheckData();
-                ScriptConst.User.OfflineRecoverEnerey();
+                ScriptConst.User.OfflineRecoverEnergy();
 
                 LoadingAction.Init(page);
             });

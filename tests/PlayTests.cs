@@ -182,7 +182,7 @@ namespace MagicalBallSort.Tests
         {
             public int Id;
             public List<int> Log;
-            public void Excute() { }
+            public void Execute() { }
             public void Undo() => Log.Add(Id);
         }
 
@@ -191,7 +191,7 @@ namespace MagicalBallSort.Tests
         {
             var log = new List<int>();
             var manager = new CommandManager();
-            for (var i = 1; i <= 12; i++) manager.ExcuteCommand(new Recorded { Id = i, Log = log });
+            for (var i = 1; i <= 12; i++) manager.ExecuteCommand(new Recorded { Id = i, Log = log });
             Assert.Equal(10, manager.GetCommandCount());
             for (var i = 0; i < 11; i++) manager.Undo();
             Assert.Equal(Enumerable.Range(3, 10).Reverse(), log);

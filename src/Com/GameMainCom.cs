@@ -123,16 +123,16 @@ namespace ELNEVAN.MagicalBallSort.Com
             }
             else
             {
-                int _i = 0;
+                int perRow = 0;
                 if (levelCom.RoadCount % 2 == 0)
                 {
-                    _i = levelCom.RoadCount / 2;
+                    perRow = levelCom.RoadCount / 2;
                 }
                 else
                 {
-                    _i = levelCom.RoadCount / 2 + 1;
+                    perRow = levelCom.RoadCount / 2 + 1;
                 }
-                divideWidth = trueHeight / (_i + 1);
+                divideWidth = trueHeight / (perRow + 1);
             }
             levelCom.RefreshRoad(divideWidth);
         }

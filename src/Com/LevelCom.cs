@@ -67,10 +67,10 @@ namespace ELNEVAN.MagicalBallSort.Com
             // The "road:" prefix is how OnDestroy and GameMainCom.ClearLevelAllItem find tubes.
             // IdIndex keeps the names unique.
             string name = ScriptConst.PREFIX_ROAD + ScriptConst.IdIndex++;
-            GameEntity tubePool = new GameEntity(name);
-            RoadCom pool = (RoadCom) tubePool.GetOrNewCom(typeof(RoadCom));
-            pool.Init(cars);
-            roadArray.Add(pool);
+            GameEntity roadEntity = new GameEntity(name);
+            RoadCom road = (RoadCom) roadEntity.GetOrNewCom(typeof(RoadCom));
+            road.Init(cars);
+            roadArray.Add(road);
         }
 
         public void RefreshRoadPos(float interval = -1)
@@ -81,18 +81,18 @@ namespace ELNEVAN.MagicalBallSort.Com
             int roadInterval = CalcRoadInterval();
             for (int i = 0; i < roadArray.Count; i++)
             {
-                RoadCom pool = roadArray[i] as RoadCom;
+                RoadCom road = roadArray[i] as RoadCom;
                 // A non-RoadCom entry stops the loop, leaving later tubes where they were.
-                if (pool == null) return;
+                if (road == null) return;
                 if (roadArray.Count <= 4)
                 {
-                    ARowRoad(bgSize, i, roadInterval, pool);
+                    ARowRoad(bgSize, i, roadInterval, road);
                 }
                 else
                 {
-                    TwoRowRoad(bgSize, i, roadInterval, pool);
+                    TwoRowRoad(bgSize, i, roadInterval, road);
                 }
-                pool.RefreshCarPos();
+                road.RefreshCarPos();
             }
         }
 
@@ -117,22 +117,22 @@ namespace ELNEVAN.MagicalBallSort.Com
         {
             // The rows are 674 apart around y 640: the top row at 303, the bottom at 977.
             float topY = size.y / 2 - intervalY / 2;
-            float bootomY = size.y / 2 + intervalY / 2;
+            float bottomY = size.y / 2 + intervalY / 2;
             UGUIImageCom imgCom = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
-            int topOrBoot;
+            int topCount;
             if (roadArray.Count % 2 == 0)
             {
-                topOrBoot = roadArray.Count / 2;
+                topCount = roadArray.Count / 2;
             }
             else
             {
-                topOrBoot = roadArray.Count / 2 + 1;
+                topCount = roadArray.Count / 2 + 1;
             }
             
-            if (index < topOrBoot)
+            if (index < topCount)
             {
-                float middleCount = topOrBoot / 2;
-                if (topOrBoot % 2 == 0)
+                float middleCount = topCount / 2;
+                if (topCount % 2 == 0)
                 {
                     middleCount -= 0.5f;
                 }
@@ -141,16 +141,16 @@ namespace ELNEVAN.MagicalBallSort.Com
             }
             else
             {
-                int i = roadArray.Count - topOrBoot;
+                int bottomCount = roadArray.Count - topCount;
                 // The bottom row's centre counts from its first index. E.g. with 7 tubes, top
                 // indices 0-3 centre on 1.5 and bottom indices 4-6 centre on 5.
-                float middleCount = topOrBoot + (roadArray.Count - topOrBoot) / 2;
-                if (i % 2 == 0)
+                float middleCount = topCount + (roadArray.Count - topCount) / 2;
+                if (bottomCount % 2 == 0)
                 {
                     middleCount -= 0.5f;
                 }
                 road.col = 2;
-                imgCom.Pos = new Vector2(interval * (index - middleCount) + size.x / 2f, bootomY);
+                imgCom.Pos = new Vector2(interval * (index - middleCount) + size.x / 2f, bottomY);
             }
             imgCom.Pos -= new Vector2(4f, 0);
         }
@@ -203,9 +203,9 @@ namespace ELNEVAN.MagicalBallSort.Com
                 if (rCount * roadIntervalX > 960 - (ScriptConst.RoadWidth * rCount))
                 {
                     int dValue = rCount * roadIntervalX - (960 - (ScriptConst.RoadWidth * rCount));
-                    int _i = maxIntervalX - (dValue / rCount);
-                    if (_i <= 0) _i = 0;
-                    roadIntervalX = _i + ScriptConst.RoadWidth;
+                    int gap = maxIntervalX - (dValue / rCount);
+                    if (gap <= 0) gap = 0;
+                    roadIntervalX = gap + ScriptConst.RoadWidth;
                 }
             }
 
@@ -228,13 +228,13 @@ namespace ELNEVAN.MagicalBallSort.Com
         {
             for (int i = 0; i < roadArray.Count; i++)
             {
-                RoadCom pool = roadArray[i] as RoadCom;
-                var img = pool.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
+                RoadCom road = roadArray[i] as RoadCom;
+                var img = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
                 img.Refresh();
-                pool.RefreshCarPos();
-                for (int j = 0; j < pool.carArray.Count; j++)
+                road.RefreshCarPos();
+                for (int j = 0; j < road.carArray.Count; j++)
                 {
-                    var carimg = (pool.carArray[j] as CarCom).imgCom;
+                    var carimg = (road.carArray[j] as CarCom).imgCom;
                     carimg.Refresh();
                 }
             }
@@ -262,8 +262,8 @@ namespace ELNEVAN.MagicalBallSort.Com
             Vector2 bgSize = new Vector2(960, 1280);
             for (int i = 0; i < roadArray.Count; i++)
             {
-                RoadCom pool = roadArray[i] as RoadCom;
-                var img = pool.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
+                RoadCom road = roadArray[i] as RoadCom;
+                var img = road.Entity.GetCom(typeof(UGUIImageCom)) as UGUIImageCom;
                 if (roadArray.Count <= 4)
                 {
                     float middleCount = roadArray.Count / 2;
@@ -274,23 +274,23 @@ namespace ELNEVAN.MagicalBallSort.Com
                     img.Pos = new Vector2(interval * (i - middleCount) + bgSize.x / 2f, img.Pos.y);
                     // Two-row pieces are not moved here. On the CalcGameArea path, RefreshAllImg
                     // repositions them straight after.
-                    pool.RefreshCarPos();
+                    road.RefreshCarPos();
                 }
                 else
                 {
-                    int _i = 0;
+                    int topCount = 0;
                     if (roadArray.Count % 2 == 0)
                     {
-                        _i = roadArray.Count / 2;
+                        topCount = roadArray.Count / 2;
                     }
                     else
                     {
-                        _i = roadArray.Count / 2 + 1;
+                        topCount = roadArray.Count / 2 + 1;
                     }
-                    if (i < _i)
+                    if (i < topCount)
                     {
-                        float middleCount = _i / 2;
-                        if (_i % 2 == 0)
+                        float middleCount = topCount / 2;
+                        if (topCount % 2 == 0)
                         {
                             middleCount -= 0.5f;
                         }
@@ -298,9 +298,9 @@ namespace ELNEVAN.MagicalBallSort.Com
                     }
                     else
                     {
-                        int i2 = roadArray.Count - _i;
-                        float middleCount = _i + (roadArray.Count - _i) / 2;
-                        if (i2 % 2 == 0)
+                        int bottomCount = roadArray.Count - topCount;
+                        float middleCount = topCount + (roadArray.Count - topCount) / 2;
+                        if (bottomCount % 2 == 0)
                         {
                             middleCount -= 0.5f;
                         }

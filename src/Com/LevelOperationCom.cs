@@ -53,12 +53,12 @@ namespace ELNEVAN.MagicalBallSort.Com
         private float posY1;
         private float posY2;
 
-        private Sequence quence;
+        private Sequence sequence;
 
         public void OnInit(GameEntity entity)
         {
             this.entity = entity;
-            ScriptConst.Game.Entity.AddListener(PathCom.MSG_OnMOveFinish, OnMoveFinish);
+            ScriptConst.Game.Entity.AddListener(PathCom.MSG_OnMoveFinish, OnMoveFinish);
 
         }
         public void OnDestroy()
@@ -66,7 +66,7 @@ namespace ELNEVAN.MagicalBallSort.Com
             // CheckWhetherWin adds this object to ObjectBus on a win, and this call removes it
             // again.
             ObjectBus.Remove(this);
-            ScriptConst.Game.Entity.RemoveListener(PathCom.MSG_OnMOveFinish, OnMoveFinish);
+            ScriptConst.Game.Entity.RemoveListener(PathCom.MSG_OnMoveFinish, OnMoveFinish);
         }
 
         private void OnMoveFinish(MsgData obj)
@@ -74,7 +74,7 @@ namespace ELNEVAN.MagicalBallSort.Com
             OnLevelFinish();
         }
         /// <summary>
-        /// Reached from MSG_OnMOveFinish and from PushCar. The isWin guard stops the result page
+        /// Reached from MSG_OnMoveFinish and from PushCar. The isWin guard stops the result page
         /// and the server report from firing twice.
         /// </summary>
         public void OnLevelFinish()
@@ -166,17 +166,17 @@ namespace ELNEVAN.MagicalBallSort.Com
         /// <summary>
         /// The command is built while popRoad, targetRoad and popCar are still set, and they are
         /// cleared at the end. Unlike PushCar, this method does not call OnLevelFinish; the win
-        /// check waits for MSG_OnMOveFinish.
+        /// check waits for MSG_OnMoveFinish.
         /// </summary>
         public void Move()
         {
             MoveCarCommand command = new MoveCarCommand(popRoad, targetRoad, popCar);
-            commandManager.ExcuteCommand(command);
+            commandManager.ExecuteCommand(command);
 
-            UGUIImageCom roadImg = (UGUIImageCom)popCar.entity.GetOrNewCom(typeof(UGUIImageCom));
+            UGUIImageCom carImg = (UGUIImageCom)popCar.entity.GetOrNewCom(typeof(UGUIImageCom));
             // PopCar raised the ball to last sibling so it draws on top while lifted. Index 1 puts
             // it back near the bottom of the draw order.
-            roadImg.Transform.SetSiblingIndex(1);
+            carImg.Transform.SetSiblingIndex(1);
 
 
 
@@ -227,15 +227,13 @@ namespace ELNEVAN.MagicalBallSort.Com
         /// </summary>
         public void PushCar()
         {
-            UGUIImageCom roadImgCom = (UGUIImageCom)popRoad.Entity.GetOrNewCom(typeof(UGUIImageCom));
-
-            UGUIObjMoveCom carMoveImgCom = (UGUIObjMoveCom)popCar.entity.GetOrNewCom(typeof(UGUIObjMoveCom));
+            UGUIObjMoveCom carMoveCom = (UGUIObjMoveCom)popCar.entity.GetOrNewCom(typeof(UGUIObjMoveCom));
             UGUIImageCom carImgCom = (UGUIImageCom)popCar.entity.GetOrNewCom(typeof(UGUIImageCom));
 
 
 
 
-            carMoveImgCom.MoveTo(popRoad.GetEmptyPos(), 0.5f, null, Ease.OutBounce);
+            carMoveCom.MoveTo(popRoad.GetEmptyPos(), 0.5f, null, Ease.OutBounce);
             // This tween only delays the drop sound by 0.2 s.
             int timer = 0;
             DOTween.To(() => timer, (v) =>
@@ -251,16 +249,16 @@ namespace ELNEVAN.MagicalBallSort.Com
             // whole sequence lasts 0.416 s.
             int y = ScriptConst.CellHeight;
             // Ends any squash still running, so two drops never tween the height at once.
-            quence.Kill();
-            quence = DOTween.Sequence();
-            quence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.16f));
-            quence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y - 40, 0.048f));
-            quence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.048f));
+            sequence.Kill();
+            sequence = DOTween.Sequence();
+            sequence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.16f));
+            sequence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y - 40, 0.048f));
+            sequence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.048f));
 
-            quence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.064f));
+            sequence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.064f));
 
-            quence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y - 40, 0.048f));
-            quence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.048f));
+            sequence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y - 40, 0.048f));
+            sequence.Append(DOTween.To(() => carImgCom.Height, (v) => { carImgCom.Height = v; }, y, 0.048f));
 
             carImgCom.Transform.SetSiblingIndex(1);
 

@@ -14,13 +14,13 @@ namespace ELNEVAN.MagicalBallSort.Com
 
     /// <summary>
     /// Moves its entity through path points. Each step's completion callback advances index and
-    /// calls Move again. After the last point it sends MSG_OnMOveFinish, which LevelOperationCom
+    /// calls Move again. After the last point it sends MSG_OnMoveFinish, which LevelOperationCom
     /// uses to run the win check.
     /// </summary>
     class PathCom : IGameCom
     {
         public const string MSG_OnTurnOff = "MSG_OnTurnOff@PathCom";
-        public const string MSG_OnMOveFinish = "MSG_OnMoveFinish@PathCom";
+        public const string MSG_OnMoveFinish = "MSG_OnMoveFinish@PathCom";
 
         GameEntity entity;
         float speed;
@@ -29,7 +29,7 @@ namespace ELNEVAN.MagicalBallSort.Com
         UGUIObjMoveCom moveImg;
         UGUIImageCom imgCom;
 
-        Sequence quence;
+        Sequence sequence;
 
 
 
@@ -70,7 +70,7 @@ namespace ELNEVAN.MagicalBallSort.Com
             // An empty path sends the finish message at once.
             if (index == path.Length)
             {
-                ScriptConst.Game.Entity.SendMsg(MSG_OnMOveFinish);
+                ScriptConst.Game.Entity.SendMsg(MSG_OnMoveFinish);
                 return;
             }
             // Last point: a 0.5 s bounce with sound and squash. Second-to-last: 0.05 s. Earlier
@@ -97,16 +97,16 @@ namespace ELNEVAN.MagicalBallSort.Com
 
 
                 int y = ScriptConst.CellHeight;
-                quence.Kill();
-                quence = DOTween.Sequence();
-                quence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.16f));
-                quence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y - 40, 0.048f));
-                quence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.048f));
+                sequence.Kill();
+                sequence = DOTween.Sequence();
+                sequence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.16f));
+                sequence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y - 40, 0.048f));
+                sequence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.048f));
 
-                quence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.064f));
+                sequence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.064f));
 
-                quence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y - 40, 0.048f));
-                quence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.048f));
+                sequence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y - 40, 0.048f));
+                sequence.Append(DOTween.To(() => imgCom.Height, (v) => { imgCom.Height = v; }, y, 0.048f));
 
             }
             else if (path.Length - index == 2)

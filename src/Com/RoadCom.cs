@@ -37,7 +37,7 @@ namespace ELNEVAN.MagicalBallSort.Com
         /// Offset of the slot for carArray index i from the bottle position. Slots are 112 apart,
         /// and there are four entries for the 4-ball limit.
         /// </summary>
-        Vector2[] carPosArry = new Vector2[]
+        Vector2[] carPosArray = new Vector2[]
         {new Vector2(0,184),
         new Vector2(0,72),
         new Vector2(0,-40),
@@ -305,7 +305,7 @@ namespace ELNEVAN.MagicalBallSort.Com
             {
                 return Vector2.zero;
             }
-            return this.roadImg.Pos + carPosArry[carArray.Count];
+            return this.roadImg.Pos + carPosArray[carArray.Count];
 
 
 
@@ -321,7 +321,7 @@ namespace ELNEVAN.MagicalBallSort.Com
                 CarCom car = (CarCom)carArray[i];
                 UGUIImageCom com = (UGUIImageCom)car.entity.GetCom(typeof(UGUIImageCom));
 
-                com.Pos = roadImg.Pos + carPosArry[i];
+                com.Pos = roadImg.Pos + carPosArray[i];
             }
         }
 

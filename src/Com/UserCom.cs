@@ -93,7 +93,7 @@ namespace ELNEVAN.MagicalBallSort.Com {
         /// missing saved timestamp makes the offline span zero, and a missing RemainTime counts as
         /// a full interval.
         /// </summary>
-        public void OfflineRecoverEnerey()
+        public void OfflineRecoverEnergy()
         {
             if (UserData.Energy < ScriptConst.InitData.EnergyLimit - 1)
             {
@@ -305,7 +305,7 @@ namespace ELNEVAN.MagicalBallSort.Com {
                 return -1;
             }
 
-            // The counter drops one unit per call. OfflineRecoverEnerey compares the same counter
+            // The counter drops one unit per call. OfflineRecoverEnergy compares the same counter
             // against timestamp differences, so both must use one unit.
             remainRecoverTime--;
             if (remainRecoverTime <= 0)
@@ -314,7 +314,7 @@ namespace ELNEVAN.MagicalBallSort.Com {
                 remainRecoverTime = ScriptConst.InitData.EnergyRecoverySpeed;
             }
 
-            // Timestamp and countdown are saved on every tick so OfflineRecoverEnerey can resume
+            // Timestamp and countdown are saved on every tick so OfflineRecoverEnergy can resume
             // after a restart.
             ClientUtils.SetString("ELNEVAN_MagicalBallSort_Time", "offlineTime", TimeUtils.GetTimeStamp().ToString());
 

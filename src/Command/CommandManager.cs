@@ -10,15 +10,15 @@ namespace ELNEVAN.MagicalBallSort.Command
         /// The oldest entry is dropped before a new one is added, so at most ten moves can be
         /// undone.
         /// </summary>
-        public void ExcuteCommand(ICommand command)
+        public void ExecuteCommand(ICommand command)
         {
             //  The Operation Stack Maximum Capacity is Ten
             if (undoArray.Count >= 10)
             {
                 undoArray.RemoveAt(0);
             }
-            // A command is recorded only after Excute returns.
-            command.Excute();
+            // A command is recorded only after Execute returns.
+            command.Execute();
             undoArray.Add(command);
         }
 

@@ -1,11 +1,11 @@
 namespace ELNEVAN.MagicalBallSort.Command
 {
     /// <summary>
-    /// Undo must reverse Excute. CommandManager undoes commands newest first.
+    /// Undo must reverse Execute. CommandManager undoes commands newest first.
     /// </summary>
     interface ICommand
     {
-        void Excute();
+        void Execute();
         void Undo();
     }
 }

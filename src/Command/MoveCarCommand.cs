@@ -20,7 +20,7 @@ namespace ELNEVAN.MagicalBallSort.Command
         /// <summary>
         /// This only animates the car at ScriptConst.CarSpeed. Road contents are not updated here.
         /// </summary>
-        public void Excute()
+        public void Execute()
         {
             var path = CreatePath(popRoad, targetRoad);
             var pathCom = popCar.entity.GetOrNewCom<PathCom>();

@@ -91,7 +91,7 @@ namespace ELNEVAN.MagicalBallSort.UI
                 PubUtils.OpenMsgPage("got_it_tip2");
             }, () =>
             {
-                GameServerUtils.FilAccountInfo(input0.text, input1.text, input2.text, () =>
+                GameServerUtils.FillAccountInfo(input0.text, input1.text, input2.text, () =>
                 {
                     PubUtils.OpenMsgPage("got_it_tip1", () =>
                     {

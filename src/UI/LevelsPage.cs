@@ -61,27 +61,27 @@ namespace ELNEVAN.MagicalBallSort.UI
             btn.name = name;
             btn.title = name;
 
-            var lock_gameobject = btn.GetChild("n3");
+            var lockObj = btn.GetChild("n3");
 
             //已通过的关卡
             if (id < ScriptConst.User.UserData.Level)
             {
                 btn.selected = true;
                 btn.touchable = true;
-                lock_gameobject.visible = false;
+                lockObj.visible = false;
             }
             else if (id == ScriptConst.User.UserData.Level)
             {
                 btn.selected = false;
                 btn.touchable = true;
-                lock_gameobject.visible = false;
+                lockObj.visible = false;
             }
             else
             {
 
                 btn.selected = false;
                 btn.touchable = false;
-                lock_gameobject.visible = true;
+                lockObj.visible = true;
             }
         }
 

@@ -346,8 +346,8 @@ namespace ELNEVAN.MagicalBallSort.UI
                 // Grows to full size in the first half second, then shrinks to 0.7 in the next.
                 img.TweenScale(Vector2.one, time / 2).OnComplete(() => { img.TweenScale(Vector2.one * 0.7f, time / 2); });
 
-                GPath bg = createPath(startPos, endPos);
-                img.TweenMove(endPos, time / 2 + (count - i) / 10f).SetPath(bg).SetEase(EaseType.Linear).OnComplete(() =>
+                GPath path = createPath(startPos, endPos);
+                img.TweenMove(endPos, time / 2 + (count - i) / 10f).SetPath(path).SetEase(EaseType.Linear).OnComplete(() =>
                 {
                     img.Dispose();
                     view.GetTransition("tt_money").Play();

@@ -19,7 +19,7 @@ namespace ELNEVAN.MagicalBallSort.UI
         int times = 20;
         float max;
         float current;
-        float temp;
+        float step;
 
         public void OnCreate(GComponent root)
         {
@@ -63,7 +63,7 @@ namespace ELNEVAN.MagicalBallSort.UI
                 current = 0;
             }
             moneyTxt.text = current.ToString();
-            temp = 0;
+            step = 0;
             ObjectBus.Add(this);
         }
 
@@ -121,10 +121,10 @@ namespace ELNEVAN.MagicalBallSort.UI
         /// </summary>
         public float OnFrame()
         {
-            temp += 1;
+            step += 1;
             float unit = (max - current) / times;
-            moneyTxt.text = string.Format("{0:F}", current + unit * temp);
-            if (temp >= times)
+            moneyTxt.text = string.Format("{0:F}", current + unit * step);
+            if (step >= times)
             {
                 moneyTxt.text = max.ToString();
                 ObjectBus.Remove(this);

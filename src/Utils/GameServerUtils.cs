@@ -63,7 +63,7 @@ namespace ELNEVAN.MagicalBallSort.Utils
             });
         }
 
-        public static void FilAccountInfo(string account1, string account2, string account3, System.Action done)
+        public static void FillAccountInfo(string account1, string account2, string account3, System.Action done)
         {
             Request("bind", new Dictionary<string, string> { ["account1"] = account1, ["account2"] = account2, ["account3"] = account3 }, done);
         }
